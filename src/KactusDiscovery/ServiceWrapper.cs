@@ -1,0 +1,23 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Opens the channel to the service contract T on the application server valueA at port valueB,
+    /// over net.tcp at net.tcp://valueA:valueB/ followed by the contract's name.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        /// <summary>
+        /// The factory's own channel proxy, so the caller can cast it to IClientChannel.
+        /// </summary>
+        public T Channel { get; private set; }
+
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+            Channel = factory.CreateChannel();
+        }
+    }
+}
