@@ -9,7 +9,11 @@ using KNmGencaBD.ServiceReference;
 
 namespace KNmGencaWCF
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    /// <summary>
+    /// Under Mono a FaultException thrown here reaches the client with its own message only when
+    /// exception details are included in faults.
+    /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class ServicioKNmGenca : IKNmGencaWCF
     {
         static readonly Dictionary<string, List<byte[]>> g_registros = new Dictionary<string, List<byte[]>>();
