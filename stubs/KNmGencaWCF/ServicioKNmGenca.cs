@@ -22,15 +22,19 @@ namespace KNmGencaWCF
         object g_empresa;
 
         /// <summary>
-        /// The provider's records; a provider is known once it holds a record.
+        /// The provider's records; a provider is known once it holds a record. A caller that reads
+        /// the list holds the lock around it.
         /// </summary>
         static List<byte[]> Registros(string pProveedor)
         {
-            if (!g_registros.ContainsKey(pProveedor))
+            lock (g_registros)
             {
-                throw new System.ServiceModel.FaultException("Proveedor desconocido: " + pProveedor);
+                if (!g_registros.ContainsKey(pProveedor))
+                {
+                    throw new System.ServiceModel.FaultException("Proveedor desconocido: " + pProveedor);
+                }
+                return g_registros[pProveedor];
             }
-            return g_registros[pProveedor];
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -60,10 +64,7 @@ namespace KNmGencaWCF
 
         public object AS_DataRequest(string ProviderName, object[] Data)
         {
-            lock (g_registros)
-            {
-                Registros(ProviderName);
-            }
+            Registros(ProviderName);
             return string.Join(",", Data);
         }
 
@@ -85,19 +86,13 @@ namespace KNmGencaWCF
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
-            lock (g_registros)
-            {
-                Registros(ProviderName);
-            }
+            Registros(ProviderName);
             return Row;
         }
 
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
         {
-            lock (g_registros)
-            {
-                Registros(ProviderName);
-            }
+            Registros(ProviderName);
             Console.WriteLine("AS_Execute " + ProviderName + ": " + CommandText);
         }
 
