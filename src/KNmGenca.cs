@@ -40,11 +40,10 @@ namespace KNmGencaBD
         { }
 
         /// <summary>
-        /// Rebuilds the channel and replays the last login. A return of 1 is raised as a COM error.
-        /// ProgramLogin returns 0 when its own communication or timeout error is swallowed, so a
-        /// failed reconnect login is not reported here, and the retry that follows surfaces the
-        /// next failure. If ProgramLogin has never run, g_data_in is null and the login cast
-        /// receives null.
+        /// Rebuilds the channel and replays the last login. A return of 1 is raised as a COM error;
+        /// ProgramLogin also returns 1, with the error's text, when its own communication or
+        /// timeout error is caught. If ProgramLogin has never run, g_data_in is null and the login
+        /// cast receives null.
         /// </summary>
         private void InicializaServer()
         {
@@ -56,10 +55,14 @@ namespace KNmGencaBD
         }
 
         /// <summary>
-        /// Each call replaces the channel field without closing the previous channel.
+        /// Each call aborts the previous channel before it replaces the channel field.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
+            if (com != null)
+            {
+                ((System.ServiceModel.IClientChannel)com).Abort();
+            }
             g_valueA = valueA;
             g_valueB = valueB;
             KactusDiscovery.ServiceWrapper<IKNmGencaWCF> csp = new KactusDiscovery.ServiceWrapper<IKNmGencaWCF>(valueA, valueB);
@@ -69,10 +72,10 @@ namespace KNmGencaBD
         #region IAppServer Members
 
         /// <summary>
-        /// A communication or timeout error reconnects and retries once. A second failure inside
-        /// the catch escapes as the raw exception and is not wrapped in a COMException. If the
-        /// first attempt reached the server before failing, the retry can apply the delta a second
-        /// time.
+        /// A communication error reconnects and retries once. A second failure inside the catch
+        /// escapes as the raw exception and is not wrapped in a COMException. A timeout reconnects
+        /// but is not retried, because the first attempt may have reached the server and applied
+        /// the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -93,11 +96,10 @@ namespace KNmGencaBD
                 var Response = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return (Response == null) ? System.DBNull.Value : Response;
             }
-            catch (System.TimeoutException )
+            catch (System.TimeoutException ex)
             {
                 InicializaServer();
-                var Response = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (Response == null) ? System.DBNull.Value : Response;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -341,13 +343,13 @@ namespace KNmGencaBD
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {
@@ -531,9 +533,10 @@ namespace KNmGencaBD
         }
 
         /// <summary>
-        /// Retries once after a reconnect on a communication or timeout error. The input is cast
-        /// again, which has no effect on the result because the same object is cast. An error from
-        /// the retry escapes unwrapped.
+        /// Retries once after a reconnect on a communication error. The input is cast again, which
+        /// has no effect on the result because the same object is cast. An error from the retry
+        /// escapes unwrapped. A timeout reconnects but is not retried, because the first attempt
+        /// may have run the statement.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -558,14 +561,10 @@ namespace KNmGencaBD
                 pDataOUT = DataOUT;
                 return Response;
             }
-            catch (System.TimeoutException )
+            catch (System.TimeoutException e)
             {
                 InicializaServer();
-                object[] DataIN = (object[])pDataIN;
-                object[] DataOUT;
-                var Response = com.EjecutarSQL(DataIN, out DataOUT, out pStError);
-                pDataOUT = DataOUT;
-                return Response;
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using Xunit;
 
 namespace KNmGencaBD.Tests
@@ -172,6 +174,18 @@ namespace KNmGencaBD.Tests
             int recibidos;
             Assert.Equal(new byte[] { 1, 2, 3 }, Registros("Empleados", out recibidos));
             Assert.Equal(2, recibidos);
+
+            // The server holds the delta past the reply's timeout: it is applied once, not retried.
+            object candado = typeof(KNmGencaWCF.ServicioKNmGenca).GetField("g_registros", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            IContextChannel canal = (IContextChannel)typeof(KNmGenca).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g_genca);
+            canal.OperationTimeout = TimeSpan.FromSeconds(1);
+            ManualResetEvent tomado = new ManualResetEvent(false);
+            Thread ocupado = new Thread(() => { lock (candado) { tomado.Set(); Thread.Sleep(2000); } });
+            ocupado.Start();
+            tomado.WaitOne();
+            Assert.Contains(SesionVencida, Assert.Throws<COMException>(() => Aplicar("Empleados", 4)).Message);
+            ocupado.Join();
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, Registros("Empleados", out recibidos));
         }
 
         [Fact]
@@ -231,11 +245,13 @@ namespace KNmGencaBD.Tests
             object datos;
             string error;
             int recibidos;
+            // Under Mono a dropped session is a timeout: EjecutarSQL reconnects and logs in again,
+            // but does not run the statement a second time.
             Reiniciar();
+            Assert.Contains(SesionVencida, Assert.Throws<COMException>(() => g_genca.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error)).Message);
             Assert.Equal(0, g_genca.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error));
             Assert.Equal("ana", ((object[])datos)[1]);
 
-            Reiniciar();
             Aplicar("Reconexion", 4);
             Reiniciar();
             Assert.Equal(new byte[] { 4 }, Registros("Reconexion", out recibidos));
@@ -275,7 +291,7 @@ namespace KNmGencaBD.Tests
             }
             g_genca = Conectar();
             Reiniciar();
-            Assert.Equal(0, Login(g_genca, "ana", out datos, out error));
+            Assert.Equal(1, Login(g_genca, "ana", out datos, out error));
             Assert.Equal(0, datos);
             Assert.False(string.IsNullOrEmpty(error));
         }
