@@ -15,7 +15,7 @@ namespace KNmGencaBD
             /// <summary>
             /// Must be called first. It builds the service channel that every other member uses.
             /// </summary>
-            void Set_Appserver(string valueA, string valueB);
+            void Set_Appserver(string pServidor, string pPuerto);
             int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
             int Generic(object pDataIN, out object pDataOUT);
             DateTime BuscarFechaServidor();

@@ -34,7 +34,7 @@ namespace KNmGencaBD
         /// Endpoint arguments kept so InicializaServer can rebuild the channel with the same
         /// values.
         /// </summary>
-        string g_valueA, g_valueB;
+        string g_servidor, g_puerto;
 
         public KNmGenca()
         { }
@@ -47,7 +47,7 @@ namespace KNmGencaBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -57,15 +57,15 @@ namespace KNmGencaBD
         /// <summary>
         /// Each call aborts the previous channel before it replaces the channel field.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pServidor, string pPuerto)
         {
             if (com != null)
             {
                 ((System.ServiceModel.IClientChannel)com).Abort();
             }
-            g_valueA = valueA;
-            g_valueB = valueB;
-            KactusDiscovery.ServiceWrapper<IKNmGencaWCF> csp = new KactusDiscovery.ServiceWrapper<IKNmGencaWCF>(valueA, valueB);
+            g_servidor = pServidor;
+            g_puerto = pPuerto;
+            KactusDiscovery.ServiceWrapper<IKNmGencaWCF> csp = new KactusDiscovery.ServiceWrapper<IKNmGencaWCF>(pServidor, pPuerto);
             com = csp.Channel;
         }
 

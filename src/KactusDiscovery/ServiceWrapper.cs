@@ -3,8 +3,8 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens the channel to the service contract T on the application server valueA at port valueB,
-    /// over net.tcp at net.tcp://valueA:valueB/ followed by the contract's name.
+    /// Opens the channel to the service contract T on the application server pServidor at port pPuerto,
+    /// over net.tcp at net.tcp://pServidor:pPuerto/ followed by the contract's name.
     /// </summary>
     public class ServiceWrapper<T>
     {
@@ -13,10 +13,10 @@ namespace KactusDiscovery
         /// </summary>
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string pServidor, string pPuerto)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + pServidor + ":" + pPuerto + "/" + typeof(T).Name));
             Channel = factory.CreateChannel();
         }
     }
