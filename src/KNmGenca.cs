@@ -65,8 +65,7 @@ namespace KNmGencaBD
             }
             g_servidor = pServidor;
             g_puerto = pPuerto;
-            KactusDiscovery.ServiceWrapper<IKNmGencaWCF> csp = new KactusDiscovery.ServiceWrapper<IKNmGencaWCF>(pServidor, pPuerto);
-            com = csp.Channel;
+            com = new KactusDiscovery.ServiceWrapper<IKNmGencaWCF>(pServidor, pPuerto).Channel;
         }
 
         #region IAppServer Members
@@ -130,7 +129,7 @@ namespace KNmGencaBD
             // above. A scalar Params, including the "" substitute, is sent as a one-element array.
             if (Params is object[] && !(Params is DBNull))
             {
-                data_in_vb = ((object[])Params);
+                data_in_vb = (object[])Params;
             }
             else
             {
@@ -181,7 +180,7 @@ namespace KNmGencaBD
 
             if (!(Data is DBNull))
             {
-                data_in_vb = ((object[])Data);
+                data_in_vb = (object[])Data;
             }
             else
             {
@@ -190,8 +189,7 @@ namespace KNmGencaBD
             }
             try
             {
-                var Response = com.AS_DataRequest(ProviderName, data_in_vb);
-                return Response;
+                return com.AS_DataRequest(ProviderName, data_in_vb);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -200,8 +198,7 @@ namespace KNmGencaBD
             catch (System.ServiceModel.CommunicationException )
             {
                 InicializaServer();
-                var Response = com.AS_DataRequest(ProviderName, data_in_vb);
-                return Response;
+                return com.AS_DataRequest(ProviderName, data_in_vb);
             }
             catch (System.TimeoutException ex)
             {
@@ -328,10 +325,9 @@ namespace KNmGencaBD
             {
                 g_data_in = p_data_in;
 
-                object[] pDataIN = (object[])p_data_in;
                 object[] pDataOUT;
 
-                var Response = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                var Response = com.ProgramLogin((object[])p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return Response;
             }
@@ -372,7 +368,7 @@ namespace KNmGencaBD
                 DataIN[0] = "";
             }
             else
-                DataIN = ((object[])pDataIN);
+                DataIN = (object[])pDataIN;
 
             try
             {
@@ -457,9 +453,8 @@ namespace KNmGencaBD
             {
                 // The cast sits inside the try, so a non-array argument becomes a COMException
                 // through the general handler.
-                object[] pArrProgramaCont = (object[])pArrPrograma;
                 object[] pDataOUTCont;
-                com.BuscarPathProgramaArreglo(pArrProgramaCont, pStParams, pStTipUsua, pStCodUsua, out pDataOUTCont);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUTCont);
                 pDataOUT = pDataOUTCont;
             }
             catch (System.ServiceModel.FaultException e)
@@ -484,10 +479,7 @@ namespace KNmGencaBD
         {
             try
             {
-                object[] l_pDataIN = (object[])pDataIN;
-                var Response = com.GenerarRMT(l_pDataIN);
-                
-                return Response;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -511,8 +503,7 @@ namespace KNmGencaBD
         {
             try
             {
-                object[] l_pDataIN = (object[])pDataIN;
-                com.AsignaEmpresa(l_pDataIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -542,9 +533,8 @@ namespace KNmGencaBD
         {
             try
             {
-                object[] DataIN = (object[])pDataIN;
                 object[] DataOUT;
-                var Response = com.EjecutarSQL(DataIN, out DataOUT, out pStError);
+                var Response = com.EjecutarSQL((object[])pDataIN, out DataOUT, out pStError);
                 pDataOUT = DataOUT;
                 return Response;
             }
@@ -555,9 +545,8 @@ namespace KNmGencaBD
             catch (System.ServiceModel.CommunicationException )
             {
                 InicializaServer();
-                object[] DataIN = (object[])pDataIN;
                 object[] DataOUT;
-                var Response = com.EjecutarSQL(DataIN, out DataOUT, out pStError);
+                var Response = com.EjecutarSQL((object[])pDataIN, out DataOUT, out pStError);
                 pDataOUT = DataOUT;
                 return Response;
             }
