@@ -125,9 +125,8 @@ namespace KNmGencaBD
             object[] data_in_vb;
 
            
-            // The DBNull test is always true at this point because DBNull was already replaced
-            // above. A scalar Params, including the "" substitute, is sent as a one-element array.
-            if (Params is object[] && !(Params is DBNull))
+            // A scalar Params, including the "" substitute, is sent as a one-element array.
+            if (Params is object[])
             {
                 data_in_vb = (object[])Params;
             }
